@@ -13,6 +13,12 @@ namespace CALLARIO
 		//обрабатывающая процедура пакетов направляющихся к каналу
 		protected abstract void ReceivePacketHandler( Packet packet );
 
+		//конструктор
+		protected Channel( Channel.Index id_ ) : base( TARGET_OBJ_ID.CHANNEL, ++LastId )
+		{
+			channel_id = id_;
+		}
+
 		//деструктор
 		~Channel()
 		{

@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using Global;
 using Lib;
 
 namespace CALLARIO

@@ -14,6 +14,16 @@ namespace CALLARIO
         public Filter[] FilterArray { get { return filters; } set { filters = value; } }
 
         /// <summary>
+        /// Конструктор задачи
+        /// </summary>
+        /// <param name="filters_">Массив фильтраций</param>
+        protected Task(Filter[] filters_)
+            : base(TARGET_OBJ_ID.TASK, ++LastId)
+        {
+            filters = filters_;
+        }
+
+        /// <summary>
         /// Метод отсылки пакета
         /// </summary>
         /// <param name="packet">Посылаемый пакет</param>
