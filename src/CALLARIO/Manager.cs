@@ -159,8 +159,6 @@ namespace CALLARIO
                  target.ChangeFixGroup(fix_group);
                  return true;
             }
-            // A rejected duplicate also loses its Manager link, even though it stays in the list.
-            target.Manager = null;
             return false;
         }
 
@@ -253,11 +251,12 @@ namespace CALLARIO
         /// </returns>
         bool IManager.ContinueSendDown(ITarget target, Packet packet)
         {
-            // Unlike SendDown, the packet keeps its own FullId, so only targets below the current
-            // holder receive it.
+            // Unlike SendDown, the packet goes on from the given target, so only targets below it
+            // receive it.
             if (this.targetList.Contains(target) && packet != null)
             {
                 Packet new_packet = new Packet(packet);
+                new_packet.Handler = target.Id;
                 _SendDown(ref new_packet);
                 return true;
             }

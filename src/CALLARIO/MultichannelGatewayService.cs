@@ -459,8 +459,6 @@ namespace CALLARIO
                 packet.AddressesCount = 0;			//количество адресов назначения
                 packet.AddressSize = 0;				//размер одного адреса
 
-                // The SlaveGatewayService version of this method puts the bytes in Data and adds a
-                // null service entry, so the two sides lay out the payload differently.
                 packet.NetServiceList.Add(GatewayServiceId, arr);
                 packet.UseTransportProtocol = false;	//наличие транспортного протокола
                 packet.Data = null;					//указатель на блок данных
@@ -1213,11 +1211,10 @@ namespace CALLARIO
                 packet.AddressesCount = 0;			//количество адресов назначения
                 packet.AddressSize = 0;				//размер одного адреса
 
-                // The service id is present with a null entry so the filters still see the gateway
-                // service, while the payload travels in Data.
-                packet.NetServiceList.Add(GatewayServiceId, null);
+                // The answer bytes travel in the gateway service entry, as in the master's requests.
+                packet.NetServiceList.Add(GatewayServiceId, arr);
                 packet.UseTransportProtocol = false;	//наличие транспортного протокола
-                packet.Data = arr;					//указатель на блок данных
+                packet.Data = null;					//указатель на блок данных
 
                 packet.ChannelTo = channel;			//канал назначения в шлюзе
 
