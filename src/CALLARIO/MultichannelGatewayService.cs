@@ -1053,7 +1053,7 @@ namespace CALLARIO
                 {
                     byte[] p = packet.NetServiceList[GatewayServiceId];
                     //Проверяем пришедший пакет
-                    if (p != null && p.Length == 2)
+                    if (p != null && p.Length >= 1)
                     {
                         Command comm = (Command)p[0];
                         GatewayStatus packet_status;
@@ -1066,7 +1066,7 @@ namespace CALLARIO
                             owner.SendPacket(CreateServPacket(arr));
                             return;
                         }
-                        if ((byte)comm == (byte)Command.STATE)
+                        if ((byte)comm == (byte)Command.STATE && p.Length == 2)
                         {
                             packet_status = (GatewayStatus)p[1];
 
@@ -1111,7 +1111,7 @@ namespace CALLARIO
                             owner.SendPacket(CreateServPacket(arr));
                             return;
                         }
-                        if ((byte)comm == (byte)GatewayCommand.PACKET_REQUEST)
+                        if ((byte)comm == (byte)GatewayCommand.PACKET_REQUEST && p.Length == 2)
                         {
                             packet_status = (GatewayStatus)p[1];
 

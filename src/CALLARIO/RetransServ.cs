@@ -574,7 +574,8 @@ namespace CALLARIO
         void ITarget.MakeAnswerHandler(ref Packet packet)
         {
             RETRANSLATIONINFO rt_info = (RETRANSLATIONINFO)(packet.Attributes[RetransService.AttributeName]);
-            byte[] data = packet.NetServiceList[(byte)129];
+            byte[] data;
+            packet.NetServiceList.TryGetValue((byte)129, out data);
 
             // Перевернуть последовательность адресов ретрансляции.
             if (rt_info != null)
