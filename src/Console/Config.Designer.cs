@@ -55,8 +55,7 @@ namespace Console {
 			// tableLayoutPanel1
 			//
 			this.tableLayoutPanel1.AutoSize = true;
-			this.tableLayoutPanel1.ColumnCount = 2;
-			this.tableLayoutPanel1.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.tableLayoutPanel1.ColumnCount = 4;
 			this.tableLayoutPanel1.Name = "tableLayoutPanel1";
 			AddRow("COM порт", this.comboBoxPort);
 			AddRow("Скорость COM порта", this.numericBaudrate);
@@ -99,8 +98,8 @@ namespace Console {
 			//
 			this.AcceptButton = this.buttonOK;
 			this.CancelButton = this.buttonCancel;
-			this.AutoScroll = true;
-			this.ClientSize = new System.Drawing.Size(420, 640);
+			this.AutoSize = true;
+			this.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
 			this.Controls.Add(this.tableLayoutPanel1);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.MaximizeBox = false;
