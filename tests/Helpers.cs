@@ -45,8 +45,6 @@ namespace Tests
         {
             log.Add(name + " down");
         }
-
-        public bool Continue(Packet packet) { return ContinueSendDownPacket(packet); }
     }
 
     static class Frames
