@@ -1,11 +1,14 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Threading;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
+using CALLARIO;
 using Console;
+using Stubs;
 using Xunit;
 
 namespace Tests
@@ -149,6 +152,41 @@ namespace Tests
 
             byte[] help = File.ReadAllBytes(File.ReadAllText(handed).Trim());
             Assert.Equal("ITSF", System.Text.Encoding.ASCII.GetString(help, 0, 4));
+        }
+
+        [Fact]
+        public void KeypadClicksReachTheDeviceAndItsScreenShowsWithTheCursorInverted()
+        {
+            using (Form1 form = new Form1())
+            {
+                IntPtr handle = form.Handle; // the screens come back through BeginInvoke
+                ConsoleDevice device = new ConsoleDevice((Address)(ushort)10);
+                ExternalConsoleTask task = Field<ExternalConsoleTask>(form, "TinExternalConsoleTask");
+                ComChannel channel = Field<ComChannel>(form, "TinComChannel");
+                Assert.True(device.Attach(channel));
+                Assert.True(task.Start());
+                foreach (string click in new string[] { "button1_Click", "button2_Click", "buttonDot_Click", "button5_Click" })
+                    typeof(Form1).GetMethod(click, Private).Invoke(form, new object[] { null, EventArgs.Empty });
+                for (int i = 0; i < 200 && !Field<string>(form, "text_img").StartsWith("12.5 "); i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(50);
+                }
+                task.Stop();
+                device.Detach(channel);
+                Assert.StartsWith("12.5 ", Field<string>(form, "text_img"));
+
+                // in the phase that shows the highlight, the cell after "12.5" (fifth of 16 in the
+                // first row) is dark and a blank cell further on is white
+                typeof(Form1).GetField("flash_phase", Private).SetValue(form, true);
+                PictureBox display = Field<PictureBox>(form, "pictureBox1");
+                using (Bitmap image = new Bitmap(display.Width, display.Height))
+                {
+                    display.DrawToBitmap(image, new Rectangle(Point.Empty, display.Size));
+                    Assert.True(image.GetPixel(display.Width * 9 / 32, display.Height / 4).GetBrightness() < 0.5f);
+                    Assert.True(image.GetPixel(display.Width * 21 / 32, display.Height / 4).GetBrightness() > 0.5f);
+                }
+            }
         }
     }
 }

@@ -1087,13 +1087,14 @@ namespace Console {
                                 break;
                             }
                         }
-                        // DestinationInvert turns the pixels already drawn in each rectangle into
-                        // their inverse. For that reason the text has to be drawn before this
-                        // loop.
+                        // Each rectangle is inverted by filling it with the text colour and
+                        // drawing the text again in white, the colour the display is cleared to,
+                        // clipped to that rectangle.
                         foreach (RectangleF r in regions) {
-                            e.Graphics.CopyFromScreen(Point.Round(r.Location),
-                                                      Point.Round(r.Location), Size.Round(r.Size),
-                                                      CopyPixelOperation.DestinationInvert);
+                            e.Graphics.FillRectangle(brush, r);
+                            e.Graphics.SetClip(r);
+                            e.Graphics.DrawString(text_img, f, Brushes.White, rect, format);
+                            e.Graphics.ResetClip();
                         }
                     }
                 }
