@@ -32,6 +32,9 @@ namespace Tests
             Assert.Equal(1, fixed_queue.Dequeue());
             Assert.Throws<InvalidOperationException>(() => fixed_queue.Dequeue());
             Assert.True(fixed_queue.Enqueue(3));
+            fixed_queue.Clear();
+            Assert.True(fixed_queue.Enqueue(4));
+            Assert.Equal(4, fixed_queue.Dequeue());
 
             QueueHandle<int> queue = new QueueHandle<int>(1);
             Assert.True(queue.Enqueue(1));

@@ -107,6 +107,11 @@ namespace Lib
             lock(this.queue)
             {
                 this.queue.Clear();
+
+                // An empty queue has nothing to take and room to insert, as after the constructor.
+                this.wait_dequeue.Reset();
+                if (!this.fix_capacity || this.queue_capacity != 0)
+                    this.wait_enqueue.Set();
             }
         }
 
