@@ -111,6 +111,58 @@ namespace Tests
         }
 
         [Fact]
+        public void SlaveResetWhileAPacketAwaitsConfirmationAnswersTheNextRequestEmpty()
+        {
+            Manager slave = new Manager();
+            ComChannel channel = new ComChannel(Channel.Index.COM1, "COM1");
+            MultichannelGatewayService gateway = new MultichannelGatewayService();
+            Filter data = new Filter();
+            data.UseAddresses = FTYPE.ONLY;
+            ProbeTask task = new ProbeTask(data);
+            slave.Add(channel);
+            slave.Add(gateway);
+            slave.Add(task);
+            Packet reply = null;
+            AutoResetEvent replied = new AutoResetEvent(false);
+            channel.TestPortTrnEvent += delegate(byte[] frame)
+            {
+                reply = Frames.Decode(frame);
+                replied.Set();
+                return null;
+            };
+
+            try
+            {
+                Assert.True(channel.TestConnect());
+                gateway.EnableChannels(Channel.Mask.COM1, MultichannelGatewayService.ServType.SLAVE);
+                Assert.True(task.Send(Frames.Addressed(1, 2, new byte[] { 2 })));
+                channel.TestPortRec(GatewayRequest((byte)GatewayCommand.PACKET_REQUEST, 0));
+                Assert.True(replied.WaitOne(5000));
+                Assert.Equal(new byte[] { 2 }, reply.Data);
+                channel.TestPortRec(GatewayRequest((byte)Command.RESET));
+                Assert.True(replied.WaitOne(5000));
+                channel.TestPortRec(GatewayRequest((byte)GatewayCommand.PACKET_REQUEST, 0));
+                Assert.True(replied.WaitOne(5000));
+            }
+            finally
+            {
+                gateway.DisableChannels(Channel.Mask.COM1);
+                channel.TestDisconnect();
+            }
+            byte[] answer = reply.NetServiceList[(byte)NET_SERVICE_ID.GATEWAY];
+            Assert.Equal((byte)GatewayCommand.PACKET_REQUEST.Answer, answer[0]);
+            Assert.Equal((byte)GatewayResult.REC_BUFFER_EMPTY, answer[1]);
+        }
+
+        private static byte[] GatewayRequest(params byte[] request)
+        {
+            Packet packet = new Packet();
+            packet.UseNetProtocol = true;
+            packet.NetServiceList.Add((byte)NET_SERVICE_ID.GATEWAY, request);
+            return Frames.Encode(packet);
+        }
+
+        [Fact]
         public void RetransReceiptGoesOutOnTheChannelThePacketCameFrom()
         {
             Manager manager = new Manager();

@@ -46,6 +46,38 @@ namespace Tests
         }
 
         [Fact]
+        public void ChannelSendsAgainAfterAWriteThatFailed()
+        {
+            Manager manager = new Manager();
+            ComChannel channel = new ComChannel(Channel.Index.COM1, "COM1");
+            ProbeTask task = new ProbeTask(new Filter());
+            manager.Add(channel);
+            manager.Add(task);
+            int writes = 0;
+            channel.TestPortTrnEvent += delegate(byte[] frame)
+            {
+                if (Interlocked.Increment(ref writes) == 1)
+                    throw new System.TimeoutException();
+                return null;
+            };
+
+            Assert.True(channel.TestConnect());
+            try
+            {
+                Assert.Throws<System.TimeoutException>(() => task.Send(Frames.Addressed(2, 1, new byte[] { 1 })));
+                Thread other = new Thread(() => task.Send(Frames.Addressed(2, 1, new byte[] { 2 })));
+                other.IsBackground = true;
+                other.Start();
+                Assert.True(other.Join(5000));
+            }
+            finally
+            {
+                channel.TestDisconnect();
+            }
+            Assert.Equal(2, writes);
+        }
+
+        [Fact]
         public void PacketPackAndUnPackKeepEveryPart()
         {
             Packet packet = Frames.Addressed(0x1234, 0x0056, new byte[] { 1, 2, 3 });
@@ -56,6 +88,7 @@ namespace Tests
             packet.PortFrom = (ushort)130;
             packet.NetServiceList.Add(129, new byte[] { 9, 8 });
             packet.NetServiceList.Add(130, new byte[] { 7 });
+            packet.NetServiceList.Add(131, new byte[0]);
             packet.TransportServiceList.Add(5, new byte[] { 6 });
 
             Packet copy = new Packet();
@@ -69,6 +102,12 @@ namespace Tests
             Assert.Equal(new byte[] { 7 }, copy.NetServiceList[130]);
             Assert.Equal(new byte[] { 6 }, copy.TransportServiceList[5]);
             Assert.Equal(new byte[] { 1, 2, 3 }, copy.Data);
+            Assert.Null(copy.NetServiceList[131]);
+
+            Packet again = new Packet();
+            Assert.True(again.UnPack(new Packet(copy).Pack()));
+            Assert.True(again.NetServiceList.ContainsKey(131));
+            Assert.Equal(new byte[] { 1, 2, 3 }, again.Data);
         }
 
         [Fact]

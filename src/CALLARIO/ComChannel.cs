@@ -307,6 +307,8 @@ namespace CALLARIO
 			//затем кодируем его в октетный поток
 			if ( !mutex.WaitOne() )
 				return;
+			try
+			{
 			long tbeg = System.DateTime.Now.Ticks/10000;
 
 			//упаковщик
@@ -363,8 +365,11 @@ namespace CALLARIO
 				}
 			}
 
-			// Any exception thrown between WaitOne and this line leaves the mutex held.
-			mutex.ReleaseMutex();
+			}
+			finally
+			{
+				mutex.ReleaseMutex();
+			}
 		}
 
 
@@ -411,7 +416,7 @@ namespace CALLARIO
 								{
 									arr_ = new byte[ cnt ];
 									//получаем их
-									Port.Read( arr_, 0, cnt );
+									Array.Resize( ref arr_, Port.Read( arr_, 0, cnt ) );
 								}
 							}
 							else

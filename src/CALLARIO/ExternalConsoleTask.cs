@@ -718,7 +718,7 @@ namespace CALLARIO
         // ------------------------------------------------------------------------
         private bool CheckThread()
         {
-            return WorkThread != null;
+            return WorkThread != null && WorkThread.IsAlive;
         }
 
     }

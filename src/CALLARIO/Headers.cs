@@ -142,7 +142,7 @@ namespace CALLARIO
         /// <summary>
         /// Длинна данных включая индексный байт
         /// </summary>
-        public byte Length { get { return (byte)(m_value & 0x7F); } set { m_value = (byte)(value & 0x7F); } }
+        public byte Length { get { return (byte)(m_value & 0x7F); } set { m_value = (byte)((m_value & 0x80) | (value & 0x7F)); } }
 
         /// <summary>
         /// Признак конца общего заголовка

@@ -1103,6 +1103,7 @@ namespace CALLARIO
                                 status_mutex.ReleaseMutex();
                             }
                             trn_pack_queue.Clear();
+                            trn_flag = false;
 
                             //Отправляем ответный пакет
                             byte[] arr = new byte[2];

@@ -284,23 +284,24 @@ namespace CALLARIO
                         // key.
                         for (int i = 0; i < NetServiceList.Count; ++i )
                         {
-                            // Each entry takes one header byte, one key byte and the value bytes.
-                            buf = new byte[2 + NetServiceList.Values[i].Length];
+                            // Each entry takes one header byte, one key byte and the value bytes;
+                            // a null value, as UnPack stores for a key alone, has none.
+                            byte[] value = NetServiceList.Values[i] ?? new byte[0];
+                            buf = new byte[2 + value.Length];
                             pos = 0;
                                
                             // Length counts the key byte plus the value, e.g. a 3-byte value gives
                             // Length 4 and a 5-byte entry. Only 7 bits are kept, so a value longer
                             // than 126 bytes does not fit.
                             sh.Length = (byte)(buf.Length - 1);
-                            // HeaderEnd is set after Length because the Length setter clears every
-                            // other bit. Only the last entry is marked, and UnPack stops at that
+                            // Only the last entry is marked with HeaderEnd, and UnPack stops at that
                             // mark.
                             sh.HeaderEnd = (i == (NetServiceList.Count-1));
 
                             buf[pos++] = sh.Value;
                             buf[pos++] = NetServiceList.Keys[i];
                              
-                            Array.Copy(NetServiceList.Values[i], 0, buf, pos, NetServiceList.Values[i].Length);
+                            Array.Copy(value, 0, buf, pos, value.Length);
                             Lib.Memory.JoinArray(ref ch_pack.Data, buf);
                         }
                     }
@@ -341,7 +342,8 @@ namespace CALLARIO
                             ServiceHeader sh = new ServiceHeader();
                             for (int i = 0; i < TransportServiceList.Count; ++i )
                             {
-                                buf = new byte[2 + TransportServiceList.Values[i].Length];
+                                byte[] value = TransportServiceList.Values[i] ?? new byte[0];
+                                buf = new byte[2 + value.Length];
                                 pos = 0;
                                
                                 sh.Length = (byte)(buf.Length - 1);
@@ -350,7 +352,7 @@ namespace CALLARIO
                                 buf[pos++] = sh.Value;
                                 buf[pos++] = TransportServiceList.Keys[i];
                              
-                                Array.Copy(TransportServiceList.Values[i], 0, buf, pos, TransportServiceList.Values[i].Length);
+                                Array.Copy(value, 0, buf, pos, value.Length);
                                 Lib.Memory.JoinArray(ref ch_pack.Data, buf);
                             }
                         }

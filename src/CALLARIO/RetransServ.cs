@@ -307,7 +307,7 @@ namespace CALLARIO
                         int i = 0; // Порядковый номер терминала в очереди.
                         // The count is capped by the bytes really present; for example, a count of
                         // 5 with 10 bytes gives (10-4)/2 = 3 entries.
-                        int n = Math.Min((int)data[1], (data.Length - 4) / 2); // Количество терминалов в очереди.
+                        int n = Math.Min(rt_hder.RetransNumber, (data.Length - 4) / 2); // Количество терминалов в очереди.
 
                         // Искать свою позицию в списке адресов ретрансляции.
                         for (i = 0; i < n; ++i)
@@ -349,7 +349,7 @@ namespace CALLARIO
                     case RetranslationType.Priority: // По приоритету
                     {
                         int i = 0; // Порядковый номер терминала в очереди.
-                        int n = Math.Min((int)data[1], (data.Length - 4) / 2); // Количество терминалов в очереди.
+                        int n = Math.Min(rt_hder.RetransNumber, (data.Length - 4) / 2); // Количество терминалов в очереди.
 
                         // Искать свою позицию в списке адресов ретрансляции.
                         for (i = 0; i < n; ++i)

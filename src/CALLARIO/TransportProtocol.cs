@@ -98,14 +98,10 @@ namespace CALLARIO
 		public static readonly Result OPERATION_STARTED = 1;										//операция успешно начата
 		public static readonly Result OPERATION_FINISHED = 2;										//операция успешно закончена
 
-		/// <summary>
-		/// WARNING is shifted by 5, not 6, so these codes start at 0x40. Category reads them as
-		/// NOTIFICATION.
-		/// </summary>
-		public static readonly Result OPERATION_BLOCKED = (byte)(((byte)CATEGORY.WARNING<<5) | 0);	//операция заблокирована
-		public static readonly Result OPERATION_WORKING = (byte)(((byte)CATEGORY.WARNING<<5) | 1);	//операция выполняется
-		public static readonly Result RESOURCE_BUSY = (byte)(((byte)CATEGORY.WARNING<<5) | 2);		//ресурс занят
-		public static readonly Result TASK_OFF = (byte)(((byte)CATEGORY.WARNING<<5) | 3);			//задача неактивна(выключена)
+		public static readonly Result OPERATION_BLOCKED = (byte)(((byte)CATEGORY.WARNING<<6) | 0);	//операция заблокирована
+		public static readonly Result OPERATION_WORKING = (byte)(((byte)CATEGORY.WARNING<<6) | 1);	//операция выполняется
+		public static readonly Result RESOURCE_BUSY = (byte)(((byte)CATEGORY.WARNING<<6) | 2);		//ресурс занят
+		public static readonly Result TASK_OFF = (byte)(((byte)CATEGORY.WARNING<<6) | 3);			//задача неактивна(выключена)
 
 		public static readonly Result UNKNOWN_COMMAND = (byte)(((byte)CATEGORY.ERROR<<6) | 0);		//неизвестная команда
 		public static readonly Result INCORRECT_COMMAND = (byte)(((byte)CATEGORY.ERROR<<6) | 1);	//команда не на своем месте
