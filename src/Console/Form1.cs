@@ -842,7 +842,9 @@ namespace Console {
         private void DrawButton(Button button_, PushButtonState state_) {
             // Draws directly on the button window, outside its Paint event, so the pressed look
             // lasts only until the button next repaints.
-            PaintButton(button_, Graphics.FromHwnd(button_.Handle), state_);
+            using (Graphics g = Graphics.FromHwnd(button_.Handle)) {
+                PaintButton(button_, g, state_);
+            }
         }
         /// <summary>
         /// Turns the sticky shift off before the click, so the button sends its unshifted code. The
