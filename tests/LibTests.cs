@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using Lib;
 using Xunit;
 
@@ -42,6 +43,51 @@ namespace Tests
             Assert.Equal(2, queue.Count);
             Assert.Equal(1, queue.Dequeue());
             Assert.Equal(2, queue.Dequeue());
+        }
+
+        [Fact]
+        public void QueueHandleLetsOneOfTwoWaitersThroughPerItemOrSlot()
+        {
+            QueueHandle<int> queue = new QueueHandle<int>(1, true);
+            for (int round = 0; round < 5; round++)
+            {
+                int[] taken = new int[2];
+                Thread[] consumers = new Thread[2];
+                for (int i = 0; i < 2; i++)
+                {
+                    int n = i;
+                    consumers[n] = new Thread(() =>
+                    {
+                        try { taken[n] = queue.Dequeue(1000); }
+                        catch (InvalidOperationException) { }
+                    });
+                    consumers[n].Start();
+                }
+                Thread.Sleep(100);
+                queue.Enqueue(1);
+                Thread.Sleep(100);
+                queue.Enqueue(2);
+                foreach (Thread consumer in consumers)
+                    consumer.Join();
+                Assert.Equal(3, taken[0] + taken[1]);
+
+                queue.Enqueue(0);
+                bool[] inserted = new bool[2];
+                Thread[] producers = new Thread[2];
+                for (int i = 0; i < 2; i++)
+                {
+                    int n = i;
+                    producers[n] = new Thread(() => inserted[n] = queue.Enqueue(n, 300));
+                    producers[n].Start();
+                }
+                Thread.Sleep(100);
+                Assert.Equal(0, queue.Dequeue());
+                foreach (Thread producer in producers)
+                    producer.Join();
+                Assert.Equal(1, queue.Count);
+                Assert.NotEqual(inserted[0], inserted[1]);
+                queue.Clear();
+            }
         }
 
         [Fact]

@@ -195,7 +195,8 @@ namespace Lib
 		public static int StrToBytes( string str, ref byte[] des, int _index, int _size)
 		{
 			ulong val = 0;
-			ulong.TryParse( str, out val );
+			if ( !ulong.TryParse( str, out val ) )
+				return 0;
 
 			for (int i=0;i<_size;i++)
 			{	

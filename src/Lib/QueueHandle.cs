@@ -134,7 +134,7 @@ namespace Lib
         public T Dequeue(int timeout)
         {
             // Если событие сработало - можно брать элемент из очереди.
-            if (this.wait_dequeue.WaitOne(timeout, false))
+            while (this.wait_dequeue.WaitOne(timeout, false))
             {
                 T res;
 
@@ -142,7 +142,9 @@ namespace Lib
                 lock(this.queue)
                 {
                     // Another consumer that woke on the same signal may already have taken the
-                    // last item, in which case Queue.Dequeue throws InvalidOperationException.
+                    // last item; the event is reset by then, so wait again.
+                    if (this.queue.Count == 0)
+                        continue;
                     res = this.queue.Dequeue();
 
                     if(this.queue.Count == 0)
@@ -154,11 +156,8 @@ namespace Lib
 
                 return res; // Возвращаем элемент, находившийся в голове списка.
             }
-            else
-            {
-				// Не дождались элемента - возбуждается исключение.
-                throw new InvalidOperationException();
-            }
+			// Не дождались элемента - возбуждается исключение.
+            throw new InvalidOperationException();
         }
 
         /// <summary>
@@ -211,11 +210,15 @@ namespace Lib
         public bool Enqueue(T item, int timeout)
         {
             // Если событие сработало - можно вставить элемент в очередь.
-            if (this.wait_enqueue.WaitOne(timeout, false))
+            while (this.wait_enqueue.WaitOne(timeout, false))
             {
                 // Блокируем очередь - не даем обращаться к её элементам.
                 lock(this.queue)
                 {
+                    // Another producer that passed the same wait may have taken the last
+                    // slot; inserting is closed by then, so wait again.
+                    if(this.fix_capacity && this.queue.Count >= this.queue_capacity)
+                        continue;
                     this.queue.Enqueue(item);
 
                     // Если заполнена очередь - установить событие на блокирование
