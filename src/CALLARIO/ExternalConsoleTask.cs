@@ -305,12 +305,12 @@ namespace CALLARIO
 
             if (channels_info != null)
             {
-                packet.Attributes.Add("ChannelsInfo", channels_info);
+                packet.Attributes.Add(ChannelService.AttributeName, channels_info);
             }
 
             if (retranslation_info != null)
             {
-                packet.Attributes.Add("RetransInfo", retranslation_info);
+                packet.Attributes.Add(RetransService.AttributeName, retranslation_info);
             }
 
             packet.ChannelTo = channel;

@@ -32,7 +32,7 @@ namespace CALLARIO
         /// <summary>
         /// Идентификатор сетевого сервиса шлюза в списке сетевых сервисов пакета
         /// </summary>
-        private const byte GatewayServiceId = 131;
+        private const byte GatewayServiceId = (byte)NET_SERVICE_ID.GATEWAY;
 
         /// <summary>
         /// Маска каналов обрабатываемых сервисом

@@ -227,9 +227,9 @@ namespace CALLARIO
             // The receipt header is the Receipt flag plus the original message number from byte 1,
             // so the initiator can match it; the source packet must hold at least 2 bytes under
             // key 129.
-            new_packet.NetServiceList.Add((byte)129,
+            new_packet.NetServiceList.Add((byte)NET_SERVICE_ID.RETRANSLATION,
                                           new byte[2]{ (byte)RetransService.RetransHeader.Receipt,
-                                                       packet.NetServiceList[(byte)129][1] });
+                                                       packet.NetServiceList[(byte)NET_SERVICE_ID.RETRANSLATION][1] });
 
             return new_packet;
         }
@@ -292,7 +292,7 @@ namespace CALLARIO
 
             // Header layout: byte 0 type and count, byte 1 message number, bytes 2-3 previous
             // relay, from byte 4 the relay addresses, two bytes each.
-            byte[] data = packet.NetServiceList[(byte)129];
+            byte[] data = packet.NetServiceList[(byte)NET_SERVICE_ID.RETRANSLATION];
             // Забыли или не указали заголовок ретрансляции
             if (data != null && data.Length >= 4)
             {
@@ -429,7 +429,7 @@ namespace CALLARIO
             switch (flt)
             {
                 case 0:
-                    byte[] data = packet.NetServiceList[(byte)129];
+                    byte[] data = packet.NetServiceList[(byte)NET_SERVICE_ID.RETRANSLATION];
                     // Забыли или не указали заголовок ретрансляции
                     if (data != null && data.Length >= 2)
                     {
@@ -476,7 +476,7 @@ namespace CALLARIO
                                     packet.Attributes.Add(RetransService.AttributeName, rt_info);
 
                                 // Удалим данные сетевого уровня
-                                packet.NetServiceList.Remove((byte)129);
+                                packet.NetServiceList.Remove((byte)NET_SERVICE_ID.RETRANSLATION);
                             }
                             else // Ретранслируется другим ретранслятором.
                                 // Если отправителем является данный ретранслятор,
@@ -557,10 +557,10 @@ namespace CALLARIO
                                 data[1] = this.GetAndIncNumMsg();
                                 Lib.Memory.SetUshort((UInt16)this.SelfAddress, data, 2);
 
-                                if (packet.NetServiceList.ContainsKey((byte)129))
-                                    packet.NetServiceList[(byte)129] = data;
+                                if (packet.NetServiceList.ContainsKey((byte)NET_SERVICE_ID.RETRANSLATION))
+                                    packet.NetServiceList[(byte)NET_SERVICE_ID.RETRANSLATION] = data;
                                 else
-                                    packet.NetServiceList.Add((byte)129, data);
+                                    packet.NetServiceList.Add((byte)NET_SERVICE_ID.RETRANSLATION, data);
                             }
                         }
                     break;
@@ -575,7 +575,7 @@ namespace CALLARIO
         {
             RETRANSLATIONINFO rt_info = (RETRANSLATIONINFO)(packet.Attributes[RetransService.AttributeName]);
             byte[] data;
-            packet.NetServiceList.TryGetValue((byte)129, out data);
+            packet.NetServiceList.TryGetValue((byte)NET_SERVICE_ID.RETRANSLATION, out data);
 
             // Перевернуть последовательность адресов ретрансляции.
             if (rt_info != null)

@@ -27,7 +27,7 @@ namespace Lib
         {
             // Same value as DefaultConst: starting from all ones is what makes an empty block give
             // 0x0000.
-            regCRC = 0xFFFF;
+            regCRC = DefaultConst;
         }
         public void Set(ushort _value)
         {
@@ -87,6 +87,6 @@ namespace Lib
             _buffer[offset + 1] = (byte)(value >> 8);  //Старший байт
         }
 
-        private ushort regCRC = 0xFFFF;
+        private ushort regCRC = DefaultConst;
     }
 }
