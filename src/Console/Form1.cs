@@ -1340,13 +1340,13 @@ namespace Console {
                     }
                     // Space has no keypad button. It is sent with code 0 and shown as "Space".
                     case ' ': {
-                        SendControlToBuffer(0, "Space");
+                        SendControlToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.CHAR, "Space");
                         break;
                     }
                     // Any other printable character is sent as code 0 with its byte in the screen
                     // encoding.
                     default: {
-                        SendSymbolToBuffer(0, e.KeyChar);
+                        SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.CHAR, e.KeyChar);
                         break;
                     }
                 }
@@ -1370,177 +1370,177 @@ namespace Console {
         /// </summary>
         private void button1_Click(object sender, EventArgs e) {
             if (!shift_keep_flag) {
-                this.SendSymbolToBuffer(0x3, '1');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_1, '1');
             }
             else {
-                this.SendSymbolToBuffer(67, 'A');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_A, 'A');
             }
             this.SetFocus();
         }
         private void button2_Click(object sender, EventArgs e) {
             if (!shift_keep_flag) {
-                this.SendSymbolToBuffer(0x8, '2');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_2, '2');
             }
             else {
-                this.SendSymbolToBuffer(72, 'B');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_B, 'B');
             }
             this.SetFocus();
         }
         private void button3_Click(object sender, EventArgs e) {
             if (!shift_keep_flag) {
-                this.SendSymbolToBuffer(0xd, '3');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_3, '3');
             }
             else {
-                this.SendSymbolToBuffer(77, 'C');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_C, 'C');
             }
             this.SetFocus();
         }
         private void button4_Click(object sender, EventArgs e) {
             if (!shift_keep_flag) {
-                this.SendSymbolToBuffer(0x2, '4');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_4, '4');
             }
             else {
-                this.SendSymbolToBuffer(66, 'D');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_D, 'D');
             }
             this.SetFocus();
         }
         private void button5_Click(object sender, EventArgs e) {
             if (!shift_keep_flag) {
-                this.SendSymbolToBuffer(0x7, '5');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_5, '5');
             }
             else {
-                this.SendSymbolToBuffer(71, 'E');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_E, 'E');
             }
             this.SetFocus();
         }
         private void button6_Click(object sender, EventArgs e) {
             if (!shift_keep_flag) {
-                this.SendSymbolToBuffer(0xc, '6');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_6, '6');
             }
             else {
-                this.SendSymbolToBuffer(76, 'F');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_F, 'F');
             }
             this.SetFocus();
         }
         private void button7_Click(object sender, EventArgs e) {
             if (!shift_keep_flag) {
-                this.SendSymbolToBuffer(0x1, '7');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_7, '7');
             }
             else {
-                this.SendSymbolToBuffer(65, '%');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_PERSENT, '%');
             }
             this.SetFocus();
         }
         private void button8_Click(object sender, EventArgs e) {
             if (!shift_keep_flag) {
-                this.SendSymbolToBuffer(0x6, '8');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_8, '8');
             }
             else {
-                this.SendSymbolToBuffer(70, '#');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_LATTICE, '#');
             }
             this.SetFocus();
         }
         private void button9_Click(object sender, EventArgs e) {
             if (!shift_keep_flag) {
-                this.SendSymbolToBuffer(0xb, '9');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_9, '9');
             }
             else {
-                this.SendSymbolToBuffer(75, '@');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_AT, '@');
             }
             this.SetFocus();
         }
         private void button0_Click(object sender, EventArgs e) {
             if (!shift_keep_flag) {
-                this.SendSymbolToBuffer(0x4, '0');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_0, '0');
             }
             else {
-                this.SendSymbolToBuffer(82, '*');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_ASTERISK, '*');
             }
             this.SetFocus();
         }
         private void buttonMinus_Click(object sender, EventArgs e) {
             if (!shift_keep_flag) {
-                this.SendSymbolToBuffer(0x13, '-');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_MINUS, '-');
             }
             else {
-                this.SendSymbolToBuffer(0x12, '+');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_PLUS, '+');
             }
             this.SetFocus();
         }
         private void buttonDot_Click(object sender, EventArgs e) {
             if (!shift_keep_flag) {
-                this.SendSymbolToBuffer(0xe, '.');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_DOT, '.');
             }
             else {
-                this.SendSymbolToBuffer(78, ',');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_COMMA, ',');
             }
             this.SetFocus();
         }
         private void buttonUp_Click(object sender, EventArgs e) {
             if (!shift_keep_flag) {
-                this.SendControlToBuffer(0x9, "Up");
+                this.SendControlToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_UP, "Up");
             }
             else {
-                this.SendControlToBuffer(73, "Pg Up");
+                this.SendControlToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_PAGE_UP, "Pg Up");
             }
             this.SetFocus();
         }
         private void buttonDown_Click(object sender, EventArgs e) {
             if (!shift_keep_flag) {
-                this.SendControlToBuffer(0xa, "Down");
+                this.SendControlToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_DOWN, "Down");
             }
             else {
-                this.SendControlToBuffer(74, "Pg Dn");
+                this.SendControlToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_PAGE_DOWN, "Pg Dn");
             }
             this.SetFocus();
         }
         private void buttonLeft_Click(object sender, EventArgs e)
         {
             if (!shift_keep_flag) {
-                this.SendControlToBuffer(0x5, "Left");
+                this.SendControlToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_LEFT, "Left");
             }
             else {
-                this.SendControlToBuffer(69, "Home");
+                this.SendControlToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_HOME, "Home");
             }
             this.SetFocus();
         }
         private void buttonRight_Click(object sender, EventArgs e)
         {
             if (!shift_keep_flag) {
-                this.SendControlToBuffer(0xf, "Right");
+                this.SendControlToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_RIGHT, "Right");
             }
             else {
-                this.SendControlToBuffer(79, "End");
+                this.SendControlToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_END, "End");
             }
             this.SetFocus();
         }
         private void buttonCancel_Click(object sender, EventArgs e)
         {
             if (!shift_keep_flag) {
-                this.SendControlToBuffer(0x11, "Cancel");
+                this.SendControlToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_CANCEL, "Cancel");
             }
             else {
-                this.SendControlToBuffer(81, "Reset");
+                this.SendControlToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_RESET, "Reset");
             }
             this.SetFocus();
         }
         private void buttonEnter_Click(object sender, EventArgs e)
         {
             if (!shift_keep_flag) {
-                this.SendControlToBuffer(20, "Enter");
+                this.SendControlToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_ENTER, "Enter");
             }
             else {
-                this.SendControlToBuffer(84, "Enter");
+                this.SendControlToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_REG_ENTER, "Enter");
             }
             this.SetFocus();
         }
         private void buttonDel_Click(object sender, EventArgs e)
         {
             if (!shift_keep_flag) {
-                this.SendControlToBuffer(68, "Delete");
+                this.SendControlToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_DELETE, "Delete");
             }
             else {
-                this.SendControlToBuffer(83, "Backsp");
+                this.SendControlToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_BACKSPACE, "Backsp");
             }
             this.SetFocus();
         }
@@ -1549,7 +1549,7 @@ namespace Console {
             // nothing.
             shift_keep_flag = !shift_keep_flag;
             if (shift_keep_flag) {
-                this.SendControlToBuffer(64, "Shift");
+                this.SendControlToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_REG, "Shift");
             }
             // Switches the captions to the layout that matches the new state.
             SetKeyboardLayout();
