@@ -139,7 +139,7 @@ namespace Stubs
                 case KEY.KEY_5: case KEY.KEY_6: case KEY.KEY_7: case KEY.KEY_8: case KEY.KEY_9:
                 case KEY.KEY_A: case KEY.KEY_B: case KEY.KEY_C: case KEY.KEY_D: case KEY.KEY_E: case KEY.KEY_F:
                 case KEY.KEY_DOT: case KEY.KEY_COMMA: case KEY.KEY_PLUS: case KEY.KEY_MINUS:
-                case KEY.KEY_PERSENT: case KEY.KEY_LATTICE: case KEY.KEY_AT: case KEY.KEY_ASTERISK:
+                case KEY.KEY_PERCENT: case KEY.KEY_HASH: case KEY.KEY_AT: case KEY.KEY_ASTERISK:
                     if (cursor < screen.Length)
                         screen[cursor++] = symbol;
                     break;

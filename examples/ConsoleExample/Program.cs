@@ -33,7 +33,7 @@ static class Program
         manager.SelfAddress = (Address)LocalAddress;
         task.AgentAddress = (Address)DeviceAddress;
         task.UseAddress = remote;
-        task.EschangePeriod = ExternalConsoleTask.DefaultExchangePeriod;
+        task.ExchangePeriod = ExternalConsoleTask.DefaultExchangePeriod;
         if (remote)
         {
             task.ChannelsInfo = new CHANNELSINFO(new CHANNELSINFO.CHANNELS_MASK(0), "");

@@ -85,8 +85,8 @@ namespace CALLARIO
                             // This assumes Encoding.Default yields one byte per character. If it
                             // yields more, the loop writes past the array sized from
                             // PhoneNumber.Length.
-                            byte[] bbb = Encoding.Default.GetBytes( chNfo.PhoneNumber );
-                            foreach (byte bt in bbb)
+                            byte[] phone_bytes = Encoding.Default.GetBytes( chNfo.PhoneNumber );
+                            foreach (byte bt in phone_bytes)
                                 arr_[index++] = bt;
                         }
                         //конец

@@ -48,8 +48,8 @@ namespace CALLARIO
             public const byte KEY_D = 0x42;
             public const byte KEY_E = 0x47;
             public const byte KEY_F = 0x4C;
-            public const byte KEY_PERSENT = 0x41;
-            public const byte KEY_LATTICE = 0x46;
+            public const byte KEY_PERCENT = 0x41;
+            public const byte KEY_HASH = 0x46;
             public const byte KEY_AT = 0x4B;
             public const byte KEY_DELETE = 0x44;
             public const byte KEY_COMMA = 0x4E;
@@ -170,7 +170,7 @@ namespace CALLARIO
             return key_buff.Enqueue(new KeyCode(code, symbol), timeout);
         }
 
-        public int EschangePeriod
+        public int ExchangePeriod
         {
             get { return Period; }
 
@@ -370,7 +370,7 @@ namespace CALLARIO
         }
 
         // ------------------------------------------------------------------------
-        private bool Op_CheekConnect()
+        private bool Op_CheckConnect()
         {
             // Each pass reports a disconnect first if the link was up. A later successful check
             // reports it as connected again, so subscribers see a false then true pair on every
@@ -620,7 +620,7 @@ namespace CALLARIO
             {
                 ClearTimeMarker();
 
-                // Starts as true so the first Op_CheekConnect raises a false event before the link
+                // Starts as true so the first Op_CheckConnect raises a false event before the link
                 // is confirmed.
                 connecting = true;
 
@@ -628,7 +628,7 @@ namespace CALLARIO
                 // and the inner exchange loop.
                 while (Op_Sleep(0))
                 {
-                    if (Op_CheekConnect())
+                    if (Op_CheckConnect())
                     {
                         if (!Op_RightsOn())
                         {

@@ -34,15 +34,15 @@ namespace CALLARIO
         /// <summary>
         /// Список адресов, по которым принимаются пакеты.
         /// </summary>
-        public Address[] GroupAddres
+        public Address[] GroupAddresses
         {
-            get { return group_addres; }
+            get { return group_addresses; }
             set
             {
-                group_addres = value;
+                group_addresses = value;
 				foreach (ITarget tg in targetList)
 				{
-					tg.ChangeRecGroups(group_addres);
+					tg.ChangeRecGroups(group_addresses);
 				}
             }
         }
@@ -98,7 +98,7 @@ namespace CALLARIO
         /// <summary>
         /// Адреса, на которые отвечает терминал.
         /// </summary>
-        private Address[] group_addres;
+        private Address[] group_addresses;
 
         /// <summary>
         /// Одиночный адрес сети ретрансляции.
@@ -154,7 +154,7 @@ namespace CALLARIO
                  // The new target gets the current address settings at once, since setters only
                  // reach targets already in the list.
                  target.ChangeOurAddress(self_address);
-                 target.ChangeRecGroups(group_addres);
+                 target.ChangeRecGroups(group_addresses);
                  target.ChangeTrnGroup(retrans_group);
                  target.ChangeFixGroup(fix_group);
                  return true;

@@ -541,7 +541,7 @@ namespace CALLARIO
             /// Ответом должен быть пакет с признаком CHECK_CONNECT.
             /// </summary>
             /// <returns>Есть связь</returns>
-            private bool Op_CheekConnect()
+            private bool Op_CheckConnect()
             {
                 // Every operation waits out the rest of the poll period first and gives up without
                 // sending if shutdown is signalled.
@@ -809,7 +809,7 @@ namespace CALLARIO
             /// Операция передачи пакетов Down-панели в удаленное устройство 
             /// в соответствии с протоколом обмена Get-Pack
             /// </summary>
-            private bool OP_SendPacket()
+            private bool Op_SendPacket()
             {
                 // An empty queue counts as success, so the loop continues straight to the next
                 // request.
@@ -886,13 +886,13 @@ namespace CALLARIO
 
                     while (Op_Sleep(Period))
                     {
-                        if (Op_CheekConnect() && Op_Synchronize())
+                        if (Op_CheckConnect() && Op_Synchronize())
                         {
                             while (Op_Sleep(Period))
                             {
                                 // When sending fails, a resynchronization (RESET or STATE) is
                                 // tried before the inner loop is left.
-                                if (Op_RequestPacket() && (OP_SendPacket() || Op_Synchronize()))
+                                if (Op_RequestPacket() && (Op_SendPacket() || Op_Synchronize()))
                                 {
                                     continue;
                                 }

@@ -149,7 +149,7 @@ namespace CALLARIO
         /// <summary>
         /// Группы адресов, на которые отвечает данный ретранслятор.
         /// </summary>
-        private Address[] GroupAddres;
+        private Address[] GroupAddresses;
 
         /// <summary>
         /// Единственный групповой адрес для ретрансляции. Используется при
@@ -182,7 +182,7 @@ namespace CALLARIO
             this.Number = 0;
 
             this.SelfAddress = (Address)((ushort)0);
-            this.GroupAddres = null;
+            this.GroupAddresses = null;
             this.RetransGroup = (Address)((ushort)0);
 
             // Upward only packets of the retranslation network service pass; downward only packets
@@ -383,11 +383,11 @@ namespace CALLARIO
                         if (DestAddr != (UInt16)Address.Multicast(2))
                         {
                             bool IsOk = false;
-                            if (this.GroupAddres != null)
+                            if (this.GroupAddresses != null)
                             {
-                                for (int i = 0; !IsOk && i < this.GroupAddres.Length; ++i)
+                                for (int i = 0; !IsOk && i < this.GroupAddresses.Length; ++i)
                                 {
-                                    if (DestAddr == (UInt16)this.GroupAddres[i])
+                                    if (DestAddr == (UInt16)this.GroupAddresses[i])
                                         IsOk = true;
                                 }
                             }
@@ -638,7 +638,7 @@ namespace CALLARIO
         /// <param name="groups"> New RecGroups. </param>
         void ITarget.ChangeRecGroups(Address[] groups)
         {
-            GroupAddres = groups;
+            GroupAddresses = groups;
         }
 
         /// <summary>

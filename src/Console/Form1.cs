@@ -613,7 +613,7 @@ namespace Console {
 
                 TinExternalConsoleTask.UseAddress = remote_exchange;
 
-                TinExternalConsoleTask.EschangePeriod = (int)configuration.period;
+                TinExternalConsoleTask.ExchangePeriod = (int)configuration.period;
 
                 // In serial mode the console task is bound to COM1, the same index the serial
                 // channel was created with.
@@ -1427,7 +1427,7 @@ namespace Console {
                 this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_7, '7');
             }
             else {
-                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_PERSENT, '%');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_PERCENT, '%');
             }
             this.SetFocus();
         }
@@ -1436,7 +1436,7 @@ namespace Console {
                 this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_8, '8');
             }
             else {
-                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_LATTICE, '#');
+                this.SendSymbolToBuffer(CALLARIO.ExternalConsoleTask.KEY_CODE.KEY_HASH, '#');
             }
             this.SetFocus();
         }

@@ -37,12 +37,12 @@ namespace Lib
         //Функция подсчета контрольной суммы для байта
         public ushort AddByte(byte _byte)
         {
-            ushort debug;
+            ushort mix;
             // Only the low byte of this XOR matters, because the shifts below push the high byte
             // out of the 16-bit result.
-            debug = (ushort)(regCRC ^ _byte);
-            debug = (ushort)(debug << 8 ^ debug << 11 ^ debug << 12 ^ debug << 13);
-            regCRC = (ushort)(regCRC >> 8 ^ debug ^ debug >> 2 ^ debug >> 5 ^ debug >> 6 ^ debug >> 8 ^ debug >> 10 ^ debug >> 11 ^ debug >> 12 ^ debug >> 13);
+            mix = (ushort)(regCRC ^ _byte);
+            mix = (ushort)(mix << 8 ^ mix << 11 ^ mix << 12 ^ mix << 13);
+            regCRC = (ushort)(regCRC >> 8 ^ mix ^ mix >> 2 ^ mix >> 5 ^ mix >> 6 ^ mix >> 8 ^ mix >> 10 ^ mix >> 11 ^ mix >> 12 ^ mix >> 13);
             // The register keeps the value before inversion; callers get the result XOR 0xFFFF.
             return (ushort)(regCRC ^ 0xFFFF);
         }
