@@ -131,28 +131,28 @@ namespace CALLARIO
 		public string PortName
 		{
 			get{ return Port.PortName; }			  
-			set{ ; Port.PortName = value; }
+			set{ Port.PortName = value; }
 		}
 
 		//скорость порта
 		public int BaudRate
 		{
 			get{ return Port.BaudRate; }
-			set{ ; Port.BaudRate = value; }
+			set{ Port.BaudRate = value; }
 		}
 
 		//время ожидания получения
 		public int ReadTimeOut
 		{
 			get{ return Port.ReadTimeout; }
-			set{ ; Port.ReadTimeout = value; }
+			set{ Port.ReadTimeout = value; }
 		}
 				
 		//время ожидания передачи
 		public int WriteTimeOut
 		{
 			get{ return Port.WriteTimeout; }
-			set{ ; Port.WriteTimeout = value; }
+			set{ Port.WriteTimeout = value; }
 		}
 
 		//константа для CRC

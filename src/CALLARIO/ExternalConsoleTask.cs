@@ -140,8 +140,8 @@ namespace CALLARIO
             FilterArray[0].FromSelectedPort = FTYPE.ONLY;
             // The task sends from port 130 to port 131, so replies are expected to come from 131
             // and go to 130.
-            FilterArray[0].PortTo = (ushort)130;
-            FilterArray[0].PortFrom = (ushort)131;
+            FilterArray[0].PortTo = 130;
+            FilterArray[0].PortFrom = 131;
         }
 
         // ------------------------------------------------------------------------
@@ -298,8 +298,8 @@ namespace CALLARIO
 
             packet.PortsCount = 2;
             packet.PortSize = 1;
-            packet.PortFrom = (ushort)130;
-            packet.PortTo = (ushort)131;
+            packet.PortFrom = 130;
+            packet.PortTo = 131;
 
             packet.Data = arr;
 
@@ -501,7 +501,7 @@ namespace CALLARIO
 
                                         if (((byte)answer_cmd == (byte)(cmd.Answer)) && ((byte)res == (byte)(Result.OK)))
                                         {
-                                            int symb_size = (int)data[2];
+                                            int symb_size = data[2];
                                             // One attribute bit per display symbol, rounded up to
                                             // whole bytes. For example, 20 symbols need (20 + 7) /
                                             // 8 = 3 attribute bytes.

@@ -78,7 +78,7 @@ namespace CALLARIO
 
             // Zero is only a placeholder; ChangeOurAddress replaces it, and until then packets
             // addressed to the station itself will not match this filter.
-            UpFilterArray[0].OurAddress = (Address)(ushort)0;				 //собственный адрес, устанавливается впоследствии
+            UpFilterArray[0].OurAddress = (ushort)0;				 //собственный адрес, устанавливается впоследствии
 
             // Filter 0 takes only gateway service packets for this station, so they reach the
             // agent and are consumed instead of passing on as ordinary traffic.
@@ -150,15 +150,15 @@ namespace CALLARIO
                 int index = i - 1;
                 // An existing agent is kept as is, so calling again with a different serv_type
                 // does not change the mode of a channel that is already enabled.
-                if (ch_mask.IsContainIndex((Channel.Index)i) && Agent[index] == null)
+                if (ch_mask.IsContainIndex(i) && Agent[index] == null)
                 {
                     if (serv_type == ServType.MASTER)
                     {
-                        Agent[index] = new MasterGatewayService(this, (Channel.Index)i);
+                        Agent[index] = new MasterGatewayService(this, i);
                     }
                     else
                     {
-                        Agent[index] = new SlaveGatewayService(this, (Channel.Index)i);
+                        Agent[index] = new SlaveGatewayService(this, i);
                     }
                 }
             }
@@ -182,7 +182,7 @@ namespace CALLARIO
             for (byte i = 1; i < 5; i++)
             {
                 int index = i - 1;
-                if (ch_mask.IsContainIndex((Channel.Index)i) && Agent[index] != null)
+                if (ch_mask.IsContainIndex(i) && Agent[index] != null)
                 {
                     // Close on a master agent stops its worker thread, which may block for up to
                     // three seconds.
@@ -196,7 +196,7 @@ namespace CALLARIO
         /// Возвращает маску включенных каналов
         /// </summary>
         /// <returns>Маска включенных каналов</returns>
-        public new Channel.Mask GetChannels()
+        public Channel.Mask GetChannels()
         {
             return channel_mask;
         }
@@ -215,7 +215,7 @@ namespace CALLARIO
                 case 0:
                     //Получены пакеты со служебной информацией
                     //Определяем какие каналы сработали
-                    byte channel_index = (byte)packet.ChannelFrom;
+                    byte channel_index = packet.ChannelFrom;
                     // Channel index 0 or anything above 4 gives no valid slot; the range check on
                     // the next line keeps the array access in bounds.
                     int agent = channel_index - 1;
@@ -232,7 +232,7 @@ namespace CALLARIO
                 case 1:
                     //Получены пакеты для внешних объектов
                     //Определяем какие каналы сработали
-                    byte channel_index2 = (byte)packet.ChannelFrom;
+                    byte channel_index2 = packet.ChannelFrom;
                     // Unlike case 0, the packet is not cleared here, so it still goes on to the
                     // station after the agent is signalled.
                     int agent2 = channel_index2 - 1;
@@ -269,14 +269,14 @@ namespace CALLARIO
                         // Channel i maps to slot i-1, the same mapping used when agents are
                         // created.
                         int channel_index = i - 1;
-                        if ((byte)packet.ChannelTo == i && Agent[channel_index] != null)
+                        if (packet.ChannelTo == i && Agent[channel_index] != null)
                         {
                             Packet packet_copy;
                             // The agent receives its own copy while the caller's reference is
                             // cleared, so the original packet is taken out of the normal down flow
                             // and only the gateway sends it.
                             packet_copy = new Packet(packet);
-                            packet_copy.ChannelTo = (Channel.Index)i;
+                            packet_copy.ChannelTo = i;
                             packet = null;
                             Agent[channel_index].ReceiveDownPacketHandler(packet_copy);
                             break;
@@ -640,7 +640,7 @@ namespace CALLARIO
                                             // counters, and the flag is cleared only after the
                                             // device says OK.
                                             reset = false;
-                                            status = (GatewayStatus)(byte)0;
+                                            status = 0;
                                             rec_buff_cnt = 0;
                                             trn_buff_cnt = 0;
                                             return true;
@@ -1081,7 +1081,7 @@ namespace CALLARIO
                             arr[2] = (byte)status;
                             arr[3] = (byte)trn_pack_queue.Count;
                             // The receive buffer size is always reported as 0.
-                            arr[4] = (byte)0;	//Размер приемного буфера в пакетах-заглушка
+                            arr[4] = 0;	//Размер приемного буфера в пакетах-заглушка
                             owner.SendPacket(CreateServPacket(arr));
 
                             if (status_mutex.WaitOne())

@@ -92,7 +92,7 @@ namespace CALLARIO
         {
             // At most 7 addresses are kept, because the header field that counts them is 3 bits
             // wide (0..7).
-            if (this.RetranslatorsAddresses.Count < (int)7)
+            if (this.RetranslatorsAddresses.Count < 7)
             {
                  this.RetranslatorsAddresses.Add(Address);
                  return true;
@@ -181,9 +181,9 @@ namespace CALLARIO
             this.NumbLocker = new object();
             this.Number = 0;
 
-            this.SelfAddress = (Address)((ushort)0);
+            this.SelfAddress = (ushort)0;
             this.GroupAddresses = null;
-            this.RetransGroup = (Address)((ushort)0);
+            this.RetransGroup = (ushort)0;
 
             // Upward only packets of the retranslation network service pass; downward only packets
             // carrying the RetransInfo attribute pass.
@@ -245,10 +245,10 @@ namespace CALLARIO
             // of the packet.
             for (byte i = 1; i < 5; ++i)
 			{
-				if (send_mask_.IsContainIndex ((Channel.Index)i))
+				if (send_mask_.IsContainIndex (i))
 				{
 					Packet clone = new Packet (packet);
-					clone.ChannelTo = (Channel.Index)i;
+					clone.ChannelTo = i;
 					ContinueSendDownPacket (clone);
 				}
 			}
@@ -362,7 +362,7 @@ namespace CALLARIO
                         if (i >= n)
                             return false;
                         else
-                            first_time_delay = (int)this.PriorityPeriod * (int)i;
+                            first_time_delay = this.PriorityPeriod * i;
 
                         // Указать наш адрес как адрес предыдущего ретранслятора.
                         Lib.Memory.SetUshort((UInt16)SelfAddress, data, 2);
@@ -443,7 +443,7 @@ namespace CALLARIO
                             // снять пакет с рассмотрения.
                             if ((UInt16)packet.AddressTo == (UInt16)this.SelfAddress)
                             {
-                                packet = (Packet)null;
+                                packet = null;
                                 return;
                             }
                             else
@@ -483,7 +483,7 @@ namespace CALLARIO
                             if ((UInt16)packet.AddressFrom == (UInt16)this.SelfAddress)
                                 // пакет обратно не принимать во избежание
                                 // накопления пакетов ретрансляции сети.
-                                packet = (Packet)null;
+                                packet = null;
                         }
                     }
                     break;
@@ -512,7 +512,7 @@ namespace CALLARIO
                             rt_hder.Type = rt_info.Retranslation;
 
                             // Сформировать данные пакета
-                            byte[] data = (byte[])null;
+                            byte[] data = null;
 
                             // Последовательная и по приоритетам ретрансляция - дополнительно добавить
                             // данные в пакет.
@@ -706,7 +706,7 @@ namespace CALLARIO
             public byte Value
             {
                 get { return m_value; }
-                set { m_value = (byte)value; }
+                set { m_value = value; }
             }
 
             /// <summary>

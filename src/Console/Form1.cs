@@ -457,7 +457,7 @@ namespace Console {
             }
             else {
                 SetNewScreenSizeDelegate d = new SetNewScreenSizeDelegate(SetNewScreenSize);
-                this.BeginInvoke(d, new object[] { (int)x_symb_cnt_, (int)y_symb_cnt_});
+                this.BeginInvoke(d, new object[] { x_symb_cnt_, y_symb_cnt_});
             }
         }
         private delegate void CreateNewFormatScreenDelegate(int symb_cnt_, byte[] text_, byte[] attr_);
@@ -475,7 +475,7 @@ namespace Console {
                     // Decodes only the first symb_cnt_ bytes, using the encoding chosen in the
                     // settings. A change of ScreenEncoding therefore changes how the same bytes
                     // appear.
-                    this.text_img = enc.GetString((byte[])text_, 0, symb_cnt_);
+                    this.text_img = enc.GetString(text_, 0, symb_cnt_);
                     int i = this.x_symb_cnt;
                     // Breaks the flat text into rows of x_symb_cnt by inserting '\n'. The step is
                     // 1 + x_symb_cnt because each insert moves the text after it one position
@@ -503,7 +503,7 @@ namespace Console {
             }
             else {
                 CreateNewFormatScreenDelegate d = new CreateNewFormatScreenDelegate(CreateNewFormatScreen);
-                this.BeginInvoke(d, new object[] {(int)symb_cnt_, (byte[])text_, (byte[])attr_});
+                this.BeginInvoke(d, new object[] {symb_cnt_, text_, attr_});
             }
         }
         private delegate void CreateNewMessageScreenDelegate(string text_, bool flash_);
@@ -545,7 +545,7 @@ namespace Console {
             }
             else {
                 CreateNewMessageScreenDelegate d = new CreateNewMessageScreenDelegate(CreateNewMessageScreen);
-                this.BeginInvoke(d, new object[] {(string)text_, (bool)flash_});
+                this.BeginInvoke(d, new object[] {text_, flash_});
             }
         }
 
@@ -606,10 +606,10 @@ namespace Console {
                 TinComChannel.RS485Mode = configuration.half_duplex;
             }
             if (TinManager!=null) {
-                TinManager.SelfAddress = (CALLARIO.Address)configuration.local_address;
+                TinManager.SelfAddress = configuration.local_address;
             }
             if (TinExternalConsoleTask!=null) {
-                TinExternalConsoleTask.AgentAddress = (CALLARIO.Address)configuration.remote_address;
+                TinExternalConsoleTask.AgentAddress = configuration.remote_address;
 
                 TinExternalConsoleTask.UseAddress = remote_exchange;
 
@@ -648,7 +648,7 @@ namespace Console {
                         // Group retransmission uses only the group address; the address list is
                         // not used for this type.
                         case CALLARIO.RetranslationType.Group: {
-                            retr_info.AddRetrAddr((CALLARIO.Address)configuration.group_address);
+                            retr_info.AddRetrAddr(configuration.group_address);
                             TinExternalConsoleTask.RetranslationInfo = retr_info;
                             break;
                         }
@@ -660,7 +660,7 @@ namespace Console {
                             // throws here.
                             if (configuration.num_addresses>0) {
                                 for (int i=0; i<configuration.num_addresses; i++) {
-                                    retr_info.AddRetrAddr((CALLARIO.Address)configuration.retr_address[i]);
+                                    retr_info.AddRetrAddr(configuration.retr_address[i]);
                                 }
                                 TinExternalConsoleTask.RetranslationInfo = retr_info;
                             }
@@ -907,7 +907,7 @@ namespace Console {
         /// </summary>
         private void SendKeyCodeToBuffer(byte code, char[] src) {
             System.Text.Encoding enc = System.Text.Encoding.GetEncoding(configuration.screen_encoding);
-            byte[] val = enc.GetBytes((char[]) src, 0, 1);
+            byte[] val = enc.GetBytes(src, 0, 1);
             TinExternalConsoleTask.SendKey(code, val[0]);
         }
         /// <summary>
@@ -1020,7 +1020,7 @@ namespace Console {
             // without any other step.
             FontSize font_s = new FontSize(e.Graphics, f);
             SetPaintBoxSize(font_s, x_symb_cnt, y_symb_cnt);
-            RectangleF rect = (RectangleF)this.pictureBox1.ClientRectangle;
+            RectangleF rect = this.pictureBox1.ClientRectangle;
             e.Graphics.Clear(Color.White);
             // text_img starts as an empty string and is only ever replaced by strings, so this
             // check only guards against a null being assigned later.
